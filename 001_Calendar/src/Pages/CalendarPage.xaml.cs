@@ -1,14 +1,9 @@
 using System.ComponentModel;
 using System.Globalization;
 using Calendar.Models;
-using Calendar.Enums;
 using FreshMvvm;
 using Xamarin.Essentials;
 using Plugin.FirebasePushNotification;
-using Calendar.Controllers;
-using Calendar.Assets;
-using Calendar.Enums.Calendar;
-using Calendar.Command;
 using Calendar.Templates;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;

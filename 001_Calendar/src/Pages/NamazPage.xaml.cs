@@ -1,6 +1,6 @@
 using Calendar.Models;
-using Calendar.PageModels;
 using Xamarin.Forms;
+using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace Calendar.Pages

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Acr.UserDialogs;
 using Calendar.Helpers;
 using Calendar.IServices;
-using Calendar.Views;
 using FreshMvvm;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;

@@ -287,6 +287,7 @@ namespace Calendar.ViewModels
                 if (data != null)
                 {
                     CurrentData = data;
+                    _defaultIndex = Index = AllData.IndexOf(data);
                 }
                 else
                 {

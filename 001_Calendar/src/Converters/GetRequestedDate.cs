@@ -1,0 +1,22 @@
+using System;
+using System.Globalization;
+using Xamarin.Forms;
+
+namespace Calendar.Converters
+{
+    /// <summary>
+    /// The shown date moved by the parameter's number of days, for GetRequestedDateCommand.
+    /// </summary>
+    public class GetRequestedDate : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return ((DateTime)value).AddDays(System.Convert.ToInt32(parameter, CultureInfo.InvariantCulture));
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Calendar.Models
+{
+    public class AlbanianCitiesData
+    {
+    }
+}

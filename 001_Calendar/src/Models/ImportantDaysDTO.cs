@@ -1,0 +1,8 @@
+namespace Calendar.Models
+{
+    public class ImportantDaysDTO
+    {
+        public string Date { get; set; }
+        public string Description { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Calendar.Models
+{
+    public class MenuItems
+    {
+        public string MenuImage { get; set; }
+        public string MenuText { get; set; }
+    }
+}
