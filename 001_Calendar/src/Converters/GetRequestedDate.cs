@@ -11,7 +11,8 @@ namespace Calendar.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return ((DateTime)value).AddDays(System.Convert.ToInt32(parameter, CultureInfo.InvariantCulture));
+            // A page model that shows no day yet has a default date, with no day before it.
+            return value is DateTime date && date != default(DateTime) ? date.AddDays(System.Convert.ToInt32(parameter, CultureInfo.InvariantCulture)) : (object)null;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
