@@ -171,6 +171,8 @@ namespace Calendar.Tests
             var slots = new[] { holy.ImportantDays00, holy.ImportantDays01, holy.ImportantDays10, holy.ImportantDays11, holy.ImportantDays20, holy.ImportantDays21, holy.ImportantDays30 };
             Assert.Equal(10, slots.Sum(s => s.Count));
             Assert.Equal("Viti i Ri Hixhri", holy.ImportantDays00[0].Description);
+            var firstMonth = DateTime.ParseExact(holy.ImportantDays00[0].Date, "dd.MM.yyyy", null).ToString("MMMM", new System.Globalization.CultureInfo("sq-AL"));
+            Assert.Equal(firstMonth.ToUpper(), holy.Key00);
             Assert.Contains(holy.Key00, HeadlessPlatform.Describe());
         }
 
