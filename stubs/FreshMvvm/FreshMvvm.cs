@@ -15,14 +15,6 @@ namespace FreshMvvm
 
     public class PageModelCoreMethods : IPageModelCoreMethods
     {
-        public PageModelCoreMethods(Page currentPage, FreshBasePageModel pageModel)
-        {
-            CurrentPage = currentPage;
-            PageModel = pageModel;
-        }
-
-        public Page CurrentPage { get; }
-        public FreshBasePageModel PageModel { get; }
     }
 
     public abstract class FreshBasePageModel : INotifyPropertyChanged
@@ -30,8 +22,6 @@ namespace FreshMvvm
         public event PropertyChangedEventHandler PropertyChanged;
 
         public IPageModelCoreMethods CoreMethods { get; set; }
-
-        public Page CurrentPage { get; set; }
 
         public virtual void Init(object initData)
         {
@@ -79,8 +69,7 @@ namespace FreshMvvm
 
             page.BindingContext = pageModel;
             pageModel.WireEvents(page);
-            pageModel.CurrentPage = page;
-            pageModel.CoreMethods = new PageModelCoreMethods(page, pageModel);
+            pageModel.CoreMethods = new PageModelCoreMethods();
             pageModel.Init(data);
             return page;
         }

@@ -51,7 +51,6 @@ public static partial class HeadlessPlatform
                 Add(label.TextType == TextType.Html && text != null ? WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", " ")) : text);
                 break;
             case Button button: if (!string.IsNullOrEmpty(button.Text)) Add($"[{button.Text}]"); break;
-            case Entry entry: Add(string.IsNullOrEmpty(entry.Text) ? $"({entry.Placeholder})" : entry.Text); break;
             case Picker picker: Add($"{picker.Title}: {(picker.SelectedIndex >= 0 ? picker.Items.ElementAtOrDefault(picker.SelectedIndex) : "-")}"); break;
             case Switch toggle: Add(toggle.IsToggled ? "(on)" : "(off)"); break;
             case CheckBox box: Add(box.IsChecked ? "[x]" : "[ ]"); break;
@@ -72,12 +71,10 @@ public static partial class HeadlessPlatform
             case ListView list:
                 Walk(list.Header as View, d, lines);
                 foreach (var item in Items(list.ItemsSource))
-                    foreach (var one in list.IsGroupingEnabled && item is IEnumerable group && item is not string ? group.Cast<object>() : new[] { item })
-                        Walk(Render(list.ItemTemplate, one, list), d + 1, lines);
+                    Walk(Render(list.ItemTemplate, item, list), d + 1, lines);
                 Walk(list.Footer as View, d, lines);
                 break;
             case ViewCell cell: Walk(cell.View, d, lines); break;
-            case TextCell cell: Add(cell.Text); Add(cell.Detail); break;
             case ScrollView scroll: Walk(scroll.Content, d, lines); break;
             case ContentView content: Walk(content.Content, d, lines); break; // Frame too
             case StackLayout { Orientation: StackOrientation.Horizontal } stack: Row(stack.Children.ToList(), d, lines); break;
