@@ -30,11 +30,9 @@ public static partial class HeadlessPlatform
 
     /// <summary>Answers questions (alerts with Accept and Cancel); when null, the next console line does (y = accept).</summary>
     public static Func<AlertArguments, bool> Answer { get; set; }
-    public static event Action<AlertArguments> AlertShown;
     public static AlertArguments LastAlert { get { lock (ShownAlerts) return ShownAlerts.LastOrDefault(); } }
     public static IReadOnlyList<AlertArguments> Alerts { get { lock (ShownAlerts) return ShownAlerts.ToArray(); } }
     public static void ClearAlerts() { lock (ShownAlerts) ShownAlerts.Clear(); }
-    public static Application AttachedApplication => _app;
 
     /// <summary>Sets Forms' platform services, idiom, device info and system resources. Safe to call again.</summary>
     public static void Init()
@@ -161,7 +159,6 @@ public static partial class HeadlessPlatform
         bool question = !string.IsNullOrEmpty(alert.Accept);
         Console.WriteLine($"[alert] {alert.Title}".TrimEnd() + $"\n  {alert.Message}\n  " +
             (question ? $"y = [{alert.Accept}], anything else = [{alert.Cancel}]" : $"[{alert.Cancel}]"));
-        AlertShown?.Invoke(alert);
         SchedulePrint();
         if (!question) alert.SetResult(false);
         else if (Answer != null) alert.SetResult(Answer(alert));

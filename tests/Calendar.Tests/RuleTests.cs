@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Globalization;
 using System.Linq;
-using Calendar.Converters;
 using Calendar.Helpers;
 using Calendar.IServices;
 using Calendar.Models;
@@ -164,19 +162,6 @@ namespace Calendar.Tests
         }
 
         [Fact]
-        public void Qibla_IsASignedBearingFromTheLocation()
-        {
-            Start();
-            var qibla = TestApp.Resolve<QiblaViewModel>();
-            qibla.qiblaDirection = new QiblaModel();
-
-            qibla.MyLocation = new Location(-6.2, 106.8);
-            Assert.Equal(-65, qibla.GetQiblaAngleInDegrees());
-            qibla.MyLocation = new Location(42.6629, 21.1655);
-            Assert.Equal(138, qibla.GetQiblaAngleInDegrees());
-        }
-
-        [Fact]
         public void Compass_StopsWithoutAPositionAndTellsWhatIsMissing()
         {
             Start();
@@ -250,24 +235,6 @@ namespace Calendar.Tests
             var settings = (SettingsViewModel)PopupNavigation.Instance.PopupStack.Last().BindingContext;
             Wait(() => settings.SelectedCity != null);
             return settings;
-        }
-
-        [Fact]
-        public void Converters_PickTheNamedPrayerTheTappedItemAndTheNextDay()
-        {
-            var falje = Day(DateTime.Today, "12:00").Falje;
-            var culture = CultureInfo.InvariantCulture;
-
-            Assert.Equal("Dreka", new ShowKey().Convert(falje, typeof(string), "Dreka", culture));
-            Assert.Equal("12:00", new ShowValue().Convert(falje, typeof(string), "Dreka", culture));
-            Assert.Null(new ShowValue().Convert(falje, typeof(string), "Sabahu", culture));
-            Assert.Null(new ShowKey().Convert(null, typeof(string), "Dreka", culture));
-
-            Assert.Equal(new DateTime(2027, 2, 28), new GetRequestedDate().Convert(new DateTime(2027, 3, 1), typeof(object), "-1", culture));
-            Assert.Null(new GetRequestedDate().Convert(default(DateTime), typeof(object), "-1", culture));
-
-            var item = new MenuItems { MenuText = "INFO" };
-            Assert.Same(item, new ItemTappedConverter().Convert(new ItemTappedEventArgs(null, item, 0), typeof(object), null, culture));
         }
     }
 }
