@@ -165,6 +165,7 @@ public static class Server
         {
             if (prefs == null) return Results.BadRequest();
             Preferences[prefs.Token ?? ""] = prefs;
+            Console.WriteLine($"[preferences] token {prefs.Token} city {prefs.CityId} {prefs.CityName}");
             return Results.Ok(prefs);
         });
 

@@ -2,11 +2,14 @@
 // app Start and Sleep, sends Appearing/Disappearing to the pages on screen as a platform would (following
 // Application.MainPage, FlyoutPage.Detail, NavigationPage pushes and pops), makes those pages and open popups
 // platform-enabled so their alerts get sent, shows Forms' alerts on the console and prints the screen as text.
+// It stands in for the touch screen too: a typed number acts on what the printed screen marks with it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
@@ -24,6 +27,7 @@ public static partial class HeadlessPlatform
     static Application _app;
     static Timer _watch, _printTimer;
     static object _topPopup;
+    static volatile List<object> _shown = new(); // what the last printed screen marks <N>
     static bool _initialized;
     static volatile bool _running, _printPending;
     static int _printGeneration;
@@ -176,11 +180,17 @@ public static partial class HeadlessPlatform
         _printTimer?.Change(1000, Timeout.Infinite);
     }
 
-    public static void PrintScreen() => Console.Write($"----- screen -----\n{Describe()}\n------------------\n");
+    public static void PrintScreen()
+    {
+        var shown = new List<object>();
+        Console.Write($"----- screen -----\n{Describe(shown)}\n------------------\n");
+        _shown = shown;
+    }
 
     /// <summary>The head's loop: attaches the app, prints the screen once pages have stopped appearing for 1 s and on
-    /// an empty line; a pending question takes the next line; `q` or end of input sends Sleep and returns.</summary>
-    public static void Run(Application app)
+    /// an empty line; a pending question takes the next line; `N` or `N TEXT` acts on element N of the printed screen;
+    /// other lines go to the device; `q` or end of input sends Sleep and returns.</summary>
+    public static void Run(Application app, Action<string> device)
     {
         _printTimer = new Timer(_ =>
         {
@@ -201,10 +211,45 @@ public static partial class HeadlessPlatform
             if (Questions.TryDequeue(out var question)) question.SetResult(IsYes(line));
             else if (line == null || line.Trim() == "q") break;
             else if (line.Trim() == "") PrintScreen();
+            else if (Regex.Match(line.Trim(), @"^(\d+)(?:\s+(.+))?$") is { Success: true } m) Act(int.Parse(m.Groups[1].Value), m.Groups[2].Value);
+            else device(line.Trim());
         }
         _running = false;
         _printTimer.Dispose();
         app.SendSleep();
         Detach();
+    }
+
+    // As a finger would: taps a row, a button, a toolbar item or a tappable view, toggles a switch or a checkbox;
+    // with text, picks a picker's item, sets a time picker (HH:mm) or moves a carousel to item K of M.
+    static void Act(int n, string text)
+    {
+        var shown = _shown;
+        if (n < 1 || n > shown.Count) { Console.WriteLine($"<{n}> is not on the screen"); return; }
+        var target = shown[n - 1];
+        try
+        {
+            switch (target)
+            {
+                case (ListView list, int row): list.NotifyRowTapped(row, null); break;
+                case ToolbarItem item: ((IMenuItemController)item).Activate(); break;
+                case Button button: ((IButtonController)button).SendClicked(); break;
+                case Switch toggle: toggle.IsToggled = !toggle.IsToggled; break;
+                case CheckBox box: box.IsChecked = !box.IsChecked; break;
+                case Picker picker when picker.Items.Contains(text): picker.SelectedIndex = picker.Items.IndexOf(text); break;
+                case TimePicker time when TimeSpan.TryParseExact(text, @"hh\:mm", CultureInfo.InvariantCulture, out var at): time.Time = at; break;
+                case CarouselView carousel when int.TryParse(text, out var k) && k >= 1 && k <= Items(carousel.ItemsSource).Count:
+                    carousel.Position = k - 1;
+                    break;
+                case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
+                    foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
+                    break;
+                case Picker picker: Console.WriteLine($"<{n}> takes one of: {string.Join(" | ", picker.Items)}"); return;
+                case TimePicker: Console.WriteLine($"<{n}> takes a time, HH:mm"); return;
+                case CarouselView carousel: Console.WriteLine($"<{n}> takes an item from 1 to {Items(carousel.ItemsSource).Count}"); return;
+            }
+        }
+        catch (Exception e) { Console.WriteLine($"<{n}> failed: {e.Message}"); }
+        SchedulePrint();
     }
 }

@@ -1,5 +1,6 @@
 // Headless stand-in for the Xamarin.Forms platform (no drawing): the screen as text. Walks the visible elements
 // on screen: page titles, label, span and button texts, list items through their templates, the top popup.
+// What a finger can act on is marked <N>, numbered in print order.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -15,12 +16,19 @@ namespace Xamarin.Forms.Platform.Headless;
 
 public static partial class HeadlessPlatform
 {
+    [ThreadStatic] static List<object> _targets; // what the screen being walked marks <N>: element N is _targets[N - 1]
+    [ThreadStatic] static int _tapDepth; // above 0 inside a view with a TapGestureRecognizer
+
     /// <summary>The screen as text, indented by depth: the attached app's MainPage, then the top popup.</summary>
-    public static string Describe()
+    public static string Describe() => Describe(new List<object>());
+
+    static string Describe(List<object> targets)
     {
         for (int attempt = 0; ; attempt++)
             try
             {
+                targets.Clear();
+                (_targets, _tapDepth) = (targets, 0);
                 var lines = new List<(int Depth, string Text)>();
                 Walk((_app ?? Application.Current)?.MainPage, 0, lines);
                 Walk(PopupNavigation.Instance.PopupStack.LastOrDefault(), 0, lines);
@@ -33,6 +41,10 @@ public static partial class HeadlessPlatform
     {
         void Add(string text) { text = text?.Trim(); if (!string.IsNullOrEmpty(text)) lines.Add((d, text)); }
         if (o is VisualElement { IsVisible: false }) return;
+        bool tappable = o is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        bool target = tappable || o is Button or Switch or CheckBox or Picker or TimePicker or CarouselView;
+        int start = lines.Count, number = target ? Target(o) - 1 : 0;
+        if (tappable) _tapDepth++;
         switch (o)
         {
             case string s: Add(s); break;
@@ -51,6 +63,10 @@ public static partial class HeadlessPlatform
                 Add(label.TextType == TextType.Html && text != null ? WebUtility.HtmlDecode(Regex.Replace(text, "<[^>]*>", " ")) : text);
                 break;
             case Button button: if (!string.IsNullOrEmpty(button.Text)) Add($"[{button.Text}]"); break;
+            case Image image when _tapDepth > 0 || image.IsSet(VisualElement.RotationProperty):
+                var name = Path.GetFileNameWithoutExtension((image.Source as FileImageSource)?.File) ?? "image";
+                Add(image.IsSet(VisualElement.RotationProperty) ? $"[{name} {Math.Round(image.Rotation)}°]" : $"[{name}]");
+                break;
             case Picker picker: Add($"{picker.Title}: {(picker.SelectedIndex >= 0 ? picker.Items.ElementAtOrDefault(picker.SelectedIndex) : "-")}"); break;
             case Switch toggle: Add(toggle.IsToggled ? "(on)" : "(off)"); break;
             case CheckBox box: Add(box.IsChecked ? "[x]" : "[ ]"); break;
@@ -70,8 +86,13 @@ public static partial class HeadlessPlatform
                 break;
             case ListView list:
                 Walk(list.Header as View, d, lines);
-                foreach (var item in Items(list.ItemsSource))
-                    Walk(Render(list.ItemTemplate, item, list), d + 1, lines);
+                var rows = Items(list.ItemsSource);
+                for (int row = 0; row < rows.Count; row++)
+                {
+                    int first = lines.Count, index = Target((list, row)) - 1; // a row is tapped through its ListView
+                    Walk(Render(list.ItemTemplate, rows[row], list), d + 1, lines);
+                    Mark(lines, first, index);
+                }
                 Walk(list.Footer as View, d, lines);
                 break;
             case ViewCell cell: Walk(cell.View, d, lines); break;
@@ -83,6 +104,17 @@ public static partial class HeadlessPlatform
                 break;
             case Layout<View> layout: foreach (var child in layout.Children.ToList()) Walk(child, d, lines); break;
         }
+        if (tappable) _tapDepth--;
+        if (target) Mark(lines, start, number);
+    }
+
+    static int Target(object o) { _targets.Add(o); return _targets.Count; }
+
+    // Puts <N> before the first line the element gave; an element that gave none is not on screen.
+    static void Mark(List<(int Depth, string Text)> lines, int start, int number)
+    {
+        if (lines.Count > start) lines[start] = (lines[start].Depth, $"<{number + 1}> {lines[start].Text}");
+        else _targets.RemoveAt(number); // what it holds gave no line either, so it is the last
     }
 
     // Views side by side: their texts on one line when they give a few short ones.
@@ -116,5 +148,5 @@ public static partial class HeadlessPlatform
     }
 
     static string Toolbar(Page page) => string.Concat(page.ToolbarItems.Select(t =>
-        $"  [{(string.IsNullOrEmpty(t.Text) ? Path.GetFileNameWithoutExtension((t.IconImageSource as FileImageSource)?.File) : t.Text)}]"));
+        $"  <{Target(t)}> [{(string.IsNullOrEmpty(t.Text) ? Path.GetFileNameWithoutExtension((t.IconImageSource as FileImageSource)?.File) : t.Text)}]"));
 }
