@@ -241,9 +241,7 @@ public static partial class HeadlessPlatform
                 case CarouselView carousel when int.TryParse(text, out var k) && k >= 1 && k <= Items(carousel.ItemsSource).Count:
                     carousel.Position = k - 1;
                     break;
-                case View view when view.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
-                    foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view);
-                    break;
+                case View view when Taps(view) is { Count: > 0 } taps: taps.ForEach(tap => tap.SendTapped(view)); break;
                 case Picker picker: Console.WriteLine($"<{n}> takes one of: {string.Join(" | ", picker.Items)}"); return;
                 case TimePicker: Console.WriteLine($"<{n}> takes a time, HH:mm"); return;
                 case CarouselView carousel: Console.WriteLine($"<{n}> takes an item from 1 to {Items(carousel.ItemsSource).Count}"); return;

@@ -41,7 +41,7 @@ public static partial class HeadlessPlatform
     {
         void Add(string text) { text = text?.Trim(); if (!string.IsNullOrEmpty(text)) lines.Add((d, text)); }
         if (o is VisualElement { IsVisible: false }) return;
-        bool tappable = o is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+        bool tappable = Taps(o).Count > 0;
         bool target = tappable || o is Button or Switch or CheckBox or Picker or TimePicker or CarouselView;
         int start = lines.Count, number = target ? Target(o) - 1 : 0;
         if (tappable) _tapDepth++;
@@ -109,6 +109,8 @@ public static partial class HeadlessPlatform
     }
 
     static int Target(object o) { _targets.Add(o); return _targets.Count; }
+
+    static List<TapGestureRecognizer> Taps(object o) => (o as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() ?? new();
 
     // Puts <N> before the first line the element gave; an element that gave none is not on screen.
     static void Mark(List<(int Depth, string Text)> lines, int start, int number)
