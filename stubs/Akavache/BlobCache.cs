@@ -46,7 +46,7 @@ namespace Akavache
                     if (localMachine == null)
                     {
                         var folder = Path.Combine(
-                            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+                            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
                             applicationName);
                         Directory.CreateDirectory(folder);
                         localMachine = new Sqlite3.SQLitePersistentBlobCache(Path.Combine(folder, "blobs.db"));
