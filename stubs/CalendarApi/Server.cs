@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Globalization;
 using System.Text.Encodings.Web;
 using System.Text.Json.Serialization;
-using System.Text.RegularExpressions;
 using System.Text.Unicode;
 
 namespace CalendarApi;
@@ -180,15 +179,9 @@ public static class Server
         return (null, null);
     }
 
-    // MM/dd/yyyy with any single non-digit separator ('/', '.', '-', ...).
-    static bool TryParseDate(string s, out DateTime date)
-    {
-        date = default;
-        var m = Regex.Match(s ?? "", @"^\s*(\d{1,2})\D(\d{1,2})\D(\d{4})\s*$");
-        return m.Success && DateTime.TryParseExact(
-            $"{m.Groups[1].Value}/{m.Groups[2].Value}/{m.Groups[3].Value}",
-            new[] { "MM/dd/yyyy", "M/d/yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
-    }
+    // MM/dd/yyyy, '/' only.
+    static bool TryParseDate(string s, out DateTime date) =>
+        DateTime.TryParseExact(s, new[] { "MM/dd/yyyy", "M/d/yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date);
 
     static CalendarModel MakeDay(Country country, City city, DateTime day)
     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Calendar.Helpers;
 using Calendar.IServices;
@@ -111,6 +112,9 @@ namespace Calendar.Tests
         [Fact]
         public void PrayerTimes_ArrowsMoveTheDayAndFetchWhatIsNotCached()
         {
+            // The device's own culture, whose date separator is not "/".
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("sq-AL");
             Start();
             TapMenu("Orët e namazit");
             var times = Model<NamazViewModel>();
@@ -129,6 +133,13 @@ namespace Calendar.Tests
                 Wait(() => times.CurrentData.FullDate.Date == DateTime.Today.AddDays(back));
             }
             Assert.Contains(Cached<List<CalendarModel>>("CalendarData"), d => d.FullDate.Date == DateTime.Today.AddDays(-8));
+
+            // A year back is fetched, not taken for this year's day, and Day by day still finds today.
+            times.GetRequestedDateCommand.Execute(DateTime.Today.AddYears(-1));
+            Wait(() => times.CurrentData.FullDate.Date == DateTime.Today.AddYears(-1));
+            MainViewModel.Instance.Init();
+            Wait(() => Model<CalendarViewModel>().CurrentData?.FullDate.Date == DateTime.Today);
+            CultureInfo.CurrentCulture = culture;
         }
 
         [Fact]

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using Calendar.Helpers;
 using Calendar.IServices;
 using Calendar.Models;
@@ -119,6 +121,15 @@ namespace Calendar.Tests
             Assert.Equal("Vlorë", Cached<UserPreferences>("userPreferences").CityName);
             Assert.Equal(4, CalendarApi.Server.Preferences[token].CityId);
 
+            // A failed request still keeps them here, and the next GetUserData sends them.
+            var client = TempCacheClass.Instance.HttpClient;
+            TempCacheClass.Instance.HttpClient = new HttpClient(new HttpClientHandler { Proxy = new WebProxy("http://127.0.0.1:1") });
+            data.SaveUserPreference(new UserPreferences { Token = token, CityId = 7, CityName = "Prishtinë" }).Wait();
+            TempCacheClass.Instance.HttpClient = client;
+            Assert.Equal("Prishtinë", Cached<UserPreferences>("userPreferences").CityName);
+            data.GetUserData().Wait();
+            Assert.Equal(7, CalendarApi.Server.Preferences[token].CityId);
+
             Cache("userPreferences", new UserPreferences { Token = "old", CityId = 0 });
             data.GetUserData().Wait();
             var renewed = Cached<UserPreferences>("userPreferences");
@@ -227,6 +238,26 @@ namespace Calendar.Tests
             Wait(() => !TempCacheClass.Instance.IsBusy);
             Assert.Same(saved, CalendarApi.Server.Preferences[token]);
             Assert.Equal(1, Cached<UserPreferences>("userPreferences").CityId);
+
+            // No saved preferences: the picked city is saved. A saved country not in the list: the
+            // other changes are saved and the saved city kept.
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+            Resolve<ICacheService>().RemoveObjectFromCache("userPreferences").Wait();
+            Toolbar(Shown, "settings");
+            var popup = PopupNavigation.Instance.PopupStack.Last();
+            Wait(() => ((SettingsViewModel)popup.BindingContext).Countries != null);
+            All<Picker>(popup).First().SelectedIndex = 1;
+            PopupNavigation.Instance.PopAsync().Wait();
+            Wait(() => Cached<UserPreferences>("userPreferences")?.CityId == 7);
+
+            Cache("userPreferences", new UserPreferences { Token = token, CountryId = 99, CityId = 99, TimeToBeNotified = "09:00:00", NotifyMe = true, Jacia = true });
+            Toolbar(Shown, "settings");
+            settings = (SettingsViewModel)PopupNavigation.Instance.PopupStack.Last().BindingContext;
+            Wait(() => settings.IsJaciaEnabled);
+            settings.IsDrekaEnabled = true;
+            PopupNavigation.Instance.PopAsync().Wait();
+            Wait(() => Cached<UserPreferences>("userPreferences").Dreka);
+            Assert.Equal(99, Cached<UserPreferences>("userPreferences").CityId);
         }
 
         static SettingsViewModel OpenSettings()

@@ -89,8 +89,9 @@ namespace Calendar.Services
                     return true;
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Crashes.TrackError(e);
                 return false;
             }
         }
@@ -156,6 +157,13 @@ namespace Calendar.Services
                     if (userPreferences.Token != "")
                     {
                         var result = await _requestService.PostAsync<UserPreferences, UserPreferences>("http://calendar-api.example/api/days/AddOrUpdateUserPreference?pas=YOUR_API_PASSWORD", userPreferences);
+                        // A failed request gives null: the preferences are kept with no token, so
+                        // GetUserData sends them again once a token differs from it.
+                        if (result == null)
+                        {
+                            result = userPreferences;
+                            result.Token = "";
+                        }
                         result.CityName = userPreferences.CityName;
                         result.CountryName = userPreferences.CountryName;
 

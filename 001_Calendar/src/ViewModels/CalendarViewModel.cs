@@ -272,7 +272,7 @@ namespace Calendar.ViewModels
                         .ThenBy(s => Convert.ToInt32(s.FullDate.Month))
                         .ThenBy(s => Convert.ToInt32(s.FullDate.Day))
                         .ThenBy(s => s.FullDate.DayOfYear)
-                        .DistinctBy(x => x.FullDate.DayOfYear)
+                        .DistinctBy(x => x.FullDate.Date)
                         .Where(s => s.FullDate >= today.AddDays(-7) && s.FullDate <= today.AddDays(7))
                             );
         }

@@ -16,8 +16,7 @@ using System.Collections.Generic;
 namespace Calendar.ViewModels
 {
     /// <summary>
-    /// Prayer times for one day. AllData holds the cached days, and lookups match day and month
-    /// only; the year is ignored.
+    /// Prayer times for one day. AllData holds the cached days, and lookups match the whole date.
     /// </summary>
     public class NamazViewModel : BasePageModel
     {
@@ -118,16 +117,15 @@ namespace Calendar.ViewModels
                 return;
             }
 
-            // One entry is kept per DayOfYear, which ignores the year. For example, 1 Mar 2023 and
-            // 29 Feb 2024 are both day 60 and collapse into one.
+            // One entry is kept per date.
             AllData = new ObservableCollection<CalendarModel>(cacheData.OrderByDescending(s => Convert.ToInt32(s.MonthNum))
                                                                        .ThenBy(s => Convert.ToInt32(s.DateNumber))
-                                                                       .DistinctBy(s=>s.FullDate.DayOfYear));
+                                                                       .DistinctBy(s=>s.FullDate.Date));
         }
 
         async Task GetRequestedData(DateTime date)
         {
-            var requestedData = AllData.FirstOrDefault(s => s.FullDate.Day == date.Date.Day && s.FullDate.Month == date.Date.Month);
+            var requestedData = AllData.FirstOrDefault(s => s.FullDate.Date == date.Date);
 
             if (requestedData != null)
             {
@@ -144,9 +142,9 @@ namespace Calendar.ViewModels
             {
                 try
                 {
-                    // "/" in this format is replaced by the current culture's date separator. The
-                    // second argument is true for today or a later date.
-                    var addMoreCalendarData = await _dataService.AddMoreCalendarData(date.Date.ToString("MM/dd/yyyy"), !(date.Date < DateTime.Now.Date));
+                    // The invariant culture keeps "/" as the date separator. The second argument is
+                    // true for today or a later date.
+                    var addMoreCalendarData = await _dataService.AddMoreCalendarData(date.Date.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture), !(date.Date < DateTime.Now.Date));
 
                     // Nothing was fetched, so CurrentData and Date keep their previous values.
                     if (addMoreCalendarData == null || addMoreCalendarData.Count() == 0)
@@ -156,13 +154,13 @@ namespace Calendar.ViewModels
 
                     AllData.AddRange(addMoreCalendarData);
 
-                    // The merged list is deduplicated by day of year and written back to
+                    // The merged list is deduplicated by date and written back to
                     // "CalendarData", so the next appearance reads the added days.
-                    AllData = AllData.DistinctBy(s=>s.FullDate.DayOfYear).ToObservableCollection();
+                    AllData = AllData.DistinctBy(s=>s.FullDate.Date).ToObservableCollection();
 
                     await _cacheService.SetIntoCache("CalendarData", AllData);
 
-                    requestedData = AllData.FirstOrDefault(s => s.FullDate.Day == date.Date.Day && s.FullDate.Month == date.Date.Month);
+                    requestedData = AllData.FirstOrDefault(s => s.FullDate.Date == date.Date);
 
                     if (requestedData != null)
                     {

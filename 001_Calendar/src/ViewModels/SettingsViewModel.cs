@@ -243,6 +243,7 @@ namespace Calendar.ViewModels
             catch (Exception exc)
             {
                 Crashes.TrackError(exc);
+                IsBusy = false;
             }
 
             base.ViewIsAppearing(sender, e);
@@ -268,8 +269,10 @@ namespace Calendar.ViewModels
                     string IsValidTime = TimePickerTime.ToString("c");
 
                     // A save happens only when some field differs. The push token is included, so
-                    // a refreshed token is sent even if the user changed nothing.
-                    if (userPreferences.TimeToBeNotified != IsValidTime ||
+                    // a refreshed token is sent even if the user changed nothing. With no saved
+                    // preferences everything counts as changed; with no country or city picked,
+                    // the saved ones are kept.
+                    if (userPreferences?.TimeToBeNotified != IsValidTime ||
                         userPreferences.NotifyMe != IsActive ||
                         userPreferences.Token != TempCacheClass.Instance.Token ||
                         userPreferences.Ikindia != IsIkindiaEnabled ||
@@ -278,8 +281,8 @@ namespace Calendar.ViewModels
                         userPreferences.LDiellit != IsLDiellitEnabled ||
                         userPreferences.Jacia != IsJaciaEnabled ||
                         userPreferences.Akshami != IsAkshamiEnabled ||
-                        userPreferences.CountryId != SelectedCountry.CountryId ||
-                        userPreferences.CityId != SelectedCity.Id)
+                        userPreferences.CountryId != (SelectedCountry?.CountryId ?? userPreferences.CountryId) ||
+                        userPreferences.CityId != (SelectedCity?.Id ?? userPreferences.CityId))
                     {
 
                         using (UserDialogs.Instance.Loading("Duke ruajtur ...", () => { }, Device.RuntimePlatform == Device.iOS ? "❌" : "\n❌", true, MaskType.None))
@@ -295,13 +298,13 @@ namespace Calendar.ViewModels
                                 LDiellit = IsLDiellitEnabled,
                                 Jacia = IsJaciaEnabled,
                                 Akshami = IsAkshamiEnabled,
-                                CountryId = SelectedCountry.CountryId,
-                                CityId = SelectedCity.Id,
-                                CityName = SelectedCity.Name,
-                                CountryName = SelectedCountry.CountryName
+                                CountryId = SelectedCountry?.CountryId ?? userPreferences.CountryId,
+                                CityId = SelectedCity?.Id ?? userPreferences.CityId,
+                                CityName = SelectedCity?.Name ?? userPreferences.CityName,
+                                CountryName = SelectedCountry?.CountryName ?? userPreferences.CountryName
                             };
                             // The shared city id is updated whether or not the device is online.
-                            TempCacheClass.Instance.City = SelectedCity.Id;
+                            TempCacheClass.Instance.City = SelectedCity?.Id ?? userPreferences.CityId;
                             // When offline, nothing is sent to the server and no ChangedSettings
                             // message goes out, so other screens keep their old data.
                             if (TempCacheClass.Instance.Connected)
