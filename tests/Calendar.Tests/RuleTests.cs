@@ -243,28 +243,25 @@ namespace Calendar.Tests
             // other changes are saved and the saved city kept.
             Connectivity.SetNetworkAccess(NetworkAccess.Internet);
             Resolve<ICacheService>().RemoveObjectFromCache("userPreferences").Wait();
-            Toolbar(Shown, "settings");
-            var popup = PopupNavigation.Instance.PopupStack.Last();
-            Wait(() => ((SettingsViewModel)popup.BindingContext).Countries != null);
-            All<Picker>(popup).First().SelectedIndex = 1;
+            OpenSettings(s => s.Countries != null);
+            All<Picker>(PopupNavigation.Instance.PopupStack.Last()).First().SelectedIndex = 1;
             PopupNavigation.Instance.PopAsync().Wait();
             Wait(() => Cached<UserPreferences>("userPreferences")?.CityId == 7);
 
             Cache("userPreferences", new UserPreferences { Token = token, CountryId = 99, CityId = 99, TimeToBeNotified = "09:00:00", NotifyMe = true, Jacia = true });
-            Toolbar(Shown, "settings");
-            settings = (SettingsViewModel)PopupNavigation.Instance.PopupStack.Last().BindingContext;
-            Wait(() => settings.IsJaciaEnabled);
+            settings = OpenSettings(s => s.IsJaciaEnabled);
             settings.IsDrekaEnabled = true;
             PopupNavigation.Instance.PopAsync().Wait();
             Wait(() => Cached<UserPreferences>("userPreferences").Dreka);
             Assert.Equal(99, Cached<UserPreferences>("userPreferences").CityId);
         }
 
-        static SettingsViewModel OpenSettings()
+        /// <summary>Opens the settings popup and waits until its load has reached <paramref name="ready"/> (by default, a selected city).</summary>
+        static SettingsViewModel OpenSettings(Func<SettingsViewModel, bool> ready = null)
         {
             Toolbar(Shown, "settings");
             var settings = (SettingsViewModel)PopupNavigation.Instance.PopupStack.Last().BindingContext;
-            Wait(() => settings.SelectedCity != null);
+            Wait(() => (ready ?? (s => s.SelectedCity != null))(settings));
             return settings;
         }
     }
