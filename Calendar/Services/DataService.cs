@@ -55,13 +55,13 @@ namespace Calendar.Services
             try
             {
                 var data = await _cacheService.GetFromCache<List<CalendarModel>>("CalendarData");
-                var d = data != null ? data.OrderByDescending(s => Convert.ToInt32(s.Year)).ThenByDescending(s => Convert.ToInt32(s.MonthNum)).ThenByDescending(s => Convert.ToInt32(s.DateNumber)).AsEnumerable() : null;
-                if (d == null || d.Count() == 0)
+                var newestFirst = data != null ? data.OrderByDescending(s => Convert.ToInt32(s.Year)).ThenByDescending(s => Convert.ToInt32(s.MonthNum)).ThenByDescending(s => Convert.ToInt32(s.DateNumber)).AsEnumerable() : null;
+                if (newestFirst == null || newestFirst.Count() == 0)
                 {
                     if (TempCacheClass.Instance.Connected)
                     {
-                        var d23 = await _requestService.GetRequest<List<CalendarModel>>("http://calendar-api.example/api/days/GetDaysForCity?pas=YOUR_API_PASSWORD&cityID=" + TempCacheClass.Instance.City.ToString());
-                        AllData = ProcessCalendar(d23);
+                        var days = await _requestService.GetRequest<List<CalendarModel>>("http://calendar-api.example/api/days/GetDaysForCity?pas=YOUR_API_PASSWORD&cityID=" + TempCacheClass.Instance.City.ToString());
+                        AllData = ProcessCalendar(days);
                         if (AllData != null && AllData.Count != 0)
                         {
                             await _cacheService.SetIntoCache("CalendarData", AllData);
@@ -75,11 +75,11 @@ namespace Calendar.Services
                 {
                     AllData = data;
                     var dateTime = DateTime.Now;
-                    var firstDate = d.FirstOrDefault();
-                    if (TempCacheClass.Instance.Connected && firstDate.FullDate.Date <= dateTime.Date)
+                    var newestDay = newestFirst.FirstOrDefault();
+                    if (TempCacheClass.Instance.Connected && newestDay.FullDate.Date <= dateTime.Date)
                     {
-                        var d23 = await _requestService.GetRequest<List<CalendarModel>>("http://calendar-api.example/api/days/GetDaysForCity?pas=YOUR_API_PASSWORD&cityID=" + TempCacheClass.Instance.City.ToString());
-                        AllData = ProcessCalendar(d23);
+                        var days = await _requestService.GetRequest<List<CalendarModel>>("http://calendar-api.example/api/days/GetDaysForCity?pas=YOUR_API_PASSWORD&cityID=" + TempCacheClass.Instance.City.ToString());
+                        AllData = ProcessCalendar(days);
                         if (AllData != null && AllData.Count != 0)
                         {
                             AllData = AllData.Where(s => s.FullDate > DateTime.Now.AddDays(-30) && s.FullDate < DateTime.Now.AddDays(30)).DistinctBy(s => s.FullDate.DayOfYear).ToList();
@@ -171,8 +171,6 @@ namespace Calendar.Services
 					}
                     else
                     {
-                        userPreferences.CityName = userPreferences.CityName;
-                        userPreferences.CountryName = userPreferences.CountryName;
                         await _cacheService.SetIntoCache("userPreferences", userPreferences);
 
                     }
