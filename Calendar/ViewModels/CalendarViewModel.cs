@@ -24,7 +24,7 @@ namespace Calendar.ViewModels
     public class CalendarViewModel : BasePageModel
     {
         #region Vars
-        private CalendarModel _requestedData;
+        private CalendarModel _currentData;
 
         public TimeSpan? diffTime;
         private string _token;
@@ -47,11 +47,11 @@ namespace Calendar.ViewModels
         {
             get
             {
-                return _requestedData;
+                return _currentData;
             }
             set
             {
-                _requestedData = value;
+                _currentData = value;
                 RaisePropertyChanged(nameof(CurrentData));
             }
         }
@@ -174,9 +174,9 @@ namespace Calendar.ViewModels
                         // Keeps one row per day of year within seven days either side of now. For
                         // example, on 10 March this keeps 3 to 17 March.
                         AllData = data
-                        .OrderBy(s => Convert.ToInt32(s.FullDate.Year))
-                        .ThenBy(s => Convert.ToInt32(s.FullDate.Month))
-                        .ThenBy(s => Convert.ToInt32(s.FullDate.Day))
+                        .OrderBy(s => s.FullDate.Year)
+                        .ThenBy(s => s.FullDate.Month)
+                        .ThenBy(s => s.FullDate.Day)
                         .ThenBy(s => s.FullDate.DayOfYear)
                         .DistinctBy(x => x.FullDate.DayOfYear)
                         .Where(s => s.FullDate >= DateTime.Now.AddDays(-7) && s.FullDate <= DateTime.Now.AddDays(7))
@@ -268,9 +268,9 @@ namespace Calendar.ViewModels
 
             DateTime today = DateTime.Now;
             AllData = new ObservableCollection<CalendarModel>(model
-                        .OrderBy(s => Convert.ToInt32(s.FullDate.Year))
-                        .ThenBy(s => Convert.ToInt32(s.FullDate.Month))
-                        .ThenBy(s => Convert.ToInt32(s.FullDate.Day))
+                        .OrderBy(s => s.FullDate.Year)
+                        .ThenBy(s => s.FullDate.Month)
+                        .ThenBy(s => s.FullDate.Day)
                         .ThenBy(s => s.FullDate.DayOfYear)
                         .DistinctBy(x => x.FullDate.Date)
                         .Where(s => s.FullDate >= today.AddDays(-7) && s.FullDate <= today.AddDays(7))

@@ -20,14 +20,14 @@ namespace Calendar.ViewModels
     /// </summary>
     public class NamazViewModel : BasePageModel
     {
-        CalendarModel _requestedData;
+        CalendarModel _currentData;
 
         public CalendarModel CurrentData
         {
-            get { return _requestedData; }
+            get { return _currentData; }
             set
             {
-                _requestedData = value;
+                _currentData = value;
                 RaisePropertyChanged(nameof(CurrentData));
             }
         }
