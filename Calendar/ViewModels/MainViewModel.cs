@@ -45,7 +45,7 @@ namespace Calendar.ViewModels
         /// </summary>
         public ICommand RedirectToPageCommand
         {
-            get => new Command<MenuItems>((sender) => RedirectToPage(sender));
+            get => new Command<MenuItems>((menuItem) => RedirectToPage(menuItem));
         }
 
 
@@ -71,11 +71,9 @@ namespace Calendar.ViewModels
         /// MenuText values set in CreateMenuPage exactly. Text with no matching case leaves Detail
         /// unchanged but still closes the menu.
         /// </summary>
-        async void RedirectToPage(MenuItems sender)
+        async void RedirectToPage(MenuItems menuItem)
         {
-            var cp = sender;
-
-            switch (cp.MenuText)
+            switch (menuItem.MenuText)
             {
                 case "Ditë më ditë":
                     {
@@ -113,7 +111,7 @@ namespace Calendar.ViewModels
             // platforms it closes immediately.
             if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android)
             {
-                TempCacheClass.Instance.CurrentPage = cp.MenuText;
+                TempCacheClass.Instance.CurrentPage = menuItem.MenuText;
                 await Task.Delay(500);
             }
 

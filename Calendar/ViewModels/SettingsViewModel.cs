@@ -201,11 +201,11 @@ namespace Calendar.ViewModels
             {
                 if (Device.RuntimePlatform == Device.iOS)
                 {
-                    var _pushNotifications = DependencyService.Resolve<IPushNotifications>(); // iOS
+                    var pushNotifications = DependencyService.Resolve<IPushNotifications>(); // iOS
                     // Only checked on iOS. The flag is true when either remote registration or
                     // notification permission is missing, so one missing step is enough to show
                     // the not-registered state.
-                    IsNotRegistered = !_pushNotifications.IsRegisteredForRemote || !_pushNotifications.HasNotificationEnabled;
+                    IsNotRegistered = !pushNotifications.IsRegisteredForRemote || !pushNotifications.HasNotificationEnabled;
                 }
 
                 userPreferences = await _cacheService.GetFromCache<UserPreferences>("userPreferences");
@@ -266,13 +266,13 @@ namespace Calendar.ViewModels
                     // The "c" format gives a constant "hh:mm:ss" string, e.g. 9:00 becomes
                     // "09:00:00". It is compared as text with the stored value, so a stored "9:00"
                     // counts as a change and is rewritten in this form.
-                    string IsValidTime = TimePickerTime.ToString("c");
+                    string timeToBeNotified = TimePickerTime.ToString("c");
 
                     // A save happens only when some field differs. The push token is included, so
                     // a refreshed token is sent even if the user changed nothing. With no saved
                     // preferences everything counts as changed; with no country or city picked,
                     // the saved ones are kept.
-                    if (userPreferences?.TimeToBeNotified != IsValidTime ||
+                    if (userPreferences?.TimeToBeNotified != timeToBeNotified ||
                         userPreferences.NotifyMe != IsActive ||
                         userPreferences.Token != TempCacheClass.Instance.Token ||
                         userPreferences.Ikindia != IsIkindiaEnabled ||
@@ -290,7 +290,7 @@ namespace Calendar.ViewModels
                             var userPref = new UserPreferences
                             {
                                 NotifyMe = IsActive,
-                                TimeToBeNotified = IsValidTime,
+                                TimeToBeNotified = timeToBeNotified,
                                 Token = TempCacheClass.Instance.Token,
                                 Ikindia = IsIkindiaEnabled,
                                 Dreka = IsDrekaEnabled,
@@ -343,10 +343,10 @@ namespace Calendar.ViewModels
         #endregion
 
         #region
-        public ICommand CountryChangedCommand => new Command<Country>((sender) =>
+        public ICommand CountryChangedCommand => new Command<Country>((country) =>
         {
             // A null country keeps the current city list instead of clearing it.
-            Cities = new ObservableCollection<City>(sender?.Cities ?? Cities.ToList());
+            Cities = new ObservableCollection<City>(country?.Cities ?? Cities.ToList());
             // Changing country selects its first city. An empty city list leaves the selection
             // null.
             SelectedCity = Cities.FirstOrDefault();
