@@ -42,7 +42,7 @@ namespace Calendar.ViewModels
         void GetNames()
         {
             // A "<br/>" inside a value separates several names in one role.
-            ObservableCollection<WorkGroup> workGroupObservableCollection = new ObservableCollection<WorkGroup>{
+            WorkGroup = new ObservableCollection<WorkGroup>{
                 new WorkGroup("Drejtuese Projekti:","Ana SHEMBULLI"),
                 new WorkGroup("Koordinatore:","Besa SHEMBULLI"),
                 new WorkGroup("Redaktor fetar:","DR. Dritan SHEMBULLI <br/>Ervin SHEMBULLI"),
@@ -50,7 +50,6 @@ namespace Calendar.ViewModels
                 new WorkGroup("Dizajn dhe Kopertina:","Gentiana SHEMBULLI"),
                 new WorkGroup("Bashkëpunuan:","Hana SHEMBULLI <br/>Ilira SHEMBULLI")
             };
-            WorkGroup = new ObservableCollection<WorkGroup>(workGroupObservableCollection);
         }
         #endregion
     }

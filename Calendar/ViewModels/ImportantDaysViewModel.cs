@@ -217,23 +217,23 @@ namespace Calendar.ViewModels
 
                 // A null result means nothing is cached under "ImportantDays". The return value of
                 // GetOtherData is ignored and the list is read back from this same key.
-                var groupingHolidays = await _cacheService.GetFromCache<List<ImportantDays>>("ImportantDays");
+                var holidays = await _cacheService.GetFromCache<List<ImportantDays>>("ImportantDays");
 
-                if (groupingHolidays == null)
+                if (holidays == null)
                 {
                     // Disposing the loading handle closes the dialog, including when the fetch
                     // throws.
                     using (UserDialogs.Instance.Loading("Të dhënat po ngarkohen ...", null, null, true, null))
                     {
                         await _dataService.GetOtherData();
-                        groupingHolidays = await _cacheService.GetFromCache<List<ImportantDays>>("ImportantDays");
+                        holidays = await _cacheService.GetFromCache<List<ImportantDays>>("ImportantDays");
                     }
                 }
                  
 
                 // Still null after the fetch. The alert is shown and the collections from any
                 // earlier load stay as they are.
-                if (groupingHolidays == null)
+                if (holidays == null)
                 {
                     await UserDialogs.Instance.AlertAsync("Nje gabim ndodhi gjate ngarkimit të ditëve të shënuara Islame. Ju lutem sigurohuni që keni lidhje të qëndrueshme me internetin dhe provoni përsëri!", "", "Ok");
                     return;
@@ -244,7 +244,7 @@ namespace Calendar.ViewModels
                 // different years shares one group. Dates that fail to parse form a single group
                 // with an empty key. GroupBy keeps first-appearance order, so slot order follows
                 // the cached list, not the calendar.
-                var months = groupingHolidays.Select(day => new ImportantDays { Date = day.Date, Description = day.Description })
+                var months = holidays.Select(day => new ImportantDays { Date = day.Date, Description = day.Description })
                         .GroupBy(day =>
                         {
                             return
@@ -265,7 +265,7 @@ namespace Calendar.ViewModels
                 ImportantDays30 = new ObservableCollection<ImportantDaysDTO>();
 
                 // months is a deferred query. Count() and each Skip(j) below re-run the projection
-                // and grouping over groupingHolidays.
+                // and grouping over holidays.
                 var count = months.Count();
 
                 for (var j = 0; j < count; j++)
@@ -275,13 +275,10 @@ namespace Calendar.ViewModels
                         // Every day in one group has the same key. It is re-read here for each
                         // day.
                         var key = months.Skip(j).Take(1).FirstOrDefault().Key;
-                        var date = day.Date;
-                        var desc = day.Description;
-
                         var holiday = new ImportantDaysDTO
                         {
-                            Date = date,
-                            Description = desc
+                            Date = day.Date,
+                            Description = day.Description
                         };
 
                         switch (j)

@@ -8,7 +8,6 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Shapes;
 
 namespace Calendar.ViewModels
 {
@@ -169,22 +168,18 @@ namespace Calendar.ViewModels
             // thread.
             Device.BeginInvokeOnMainThread(() =>
             {
-                RotateTransform arrow = new RotateTransform();
-
                 // Subtracting from 360 turns the device heading into the dial rotation, so a
                 // heading of 90 turns the dial to 270 and north stays on top.
-                arrow.Angle = 360 - e.Reading.HeadingMagneticNorth;
+                double dialAngle = 360 - e.Reading.HeadingMagneticNorth;
 
                 double qDirection = GetQiblaAngleInDegrees();
 
-                RotateTransform arrow2 = new RotateTransform();
-
                 // Adding the bearing to the dial angle keeps the Kaaba arrow fixed relative to
                 // north; the sum can exceed 360 and is left unnormalised.
-                arrow2.Angle = arrow.Angle + qDirection;
+                double needleAngle = dialAngle + qDirection;
 
-                Heading = arrow.Angle;
-                DirectionHeading = arrow2.Angle;
+                Heading = dialAngle;
+                DirectionHeading = needleAngle;
 
             });
 
