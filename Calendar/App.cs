@@ -96,7 +96,7 @@ namespace Calendar
 
         protected override async void OnResume()
         {
-            if(Device.RuntimePlatform == "iOS")
+            if(Device.RuntimePlatform == Device.iOS)
             {
                 var push = DependencyService.Get<IPushNotifications>();
                 // Registers only when the user allows notifications but the device is not yet

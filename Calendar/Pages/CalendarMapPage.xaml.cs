@@ -26,7 +26,7 @@ namespace Calendar.Pages
             base.OnAppearing();
             Thickness safeAreaInsets = On<Xamarin.Forms.PlatformConfiguration.iOS>().SafeAreaInsets();
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 // Only a bottom safe-area inset above zero raises the footer to 60; other devices
                 // keep the footer's default height.

@@ -25,7 +25,7 @@ namespace Calendar.Pages
 
             // Only iOS devices with a nonzero bottom inset get the taller footer; other devices
             // keep the footer's default height.
-            if(Device.RuntimePlatform == "iOS" && t.Bottom>0)
+            if(Device.RuntimePlatform == Device.iOS && t.Bottom>0)
             {
                 footer.IsDeviceWithSafeArea = true;
                 footer.HeightRequest = 60;

@@ -22,7 +22,7 @@ namespace Calendar.Pages
             var padding = kalendari.On<iOS>().SafeAreaInsets();
             // Only iOS devices reporting a bottom safe-area inset get the flagged, 60-high footer;
             // others keep its default height.
-            if (Device.RuntimePlatform == "iOS" && padding.Bottom > 0)
+            if (Device.RuntimePlatform == Device.iOS && padding.Bottom > 0)
             {
                 footer.IsDeviceWithSafeArea = true;
                 footer.HeightRequest = 60;
