@@ -211,8 +211,8 @@ namespace Calendar.Tests
 
             CrossFirebasePushNotification.Current.RefreshToken();
             var token = CrossFirebasePushNotification.Current.Token;
-            Wait(() => CalendarApi.Server.Preferences.ContainsKey(token));
-            Assert.Equal(token, Cached<UserPreferences>("userPreferences").Token);
+            // The server stores the preferences before the app caches its answer.
+            Wait(() => CalendarApi.Server.Preferences.ContainsKey(token) && Cached<UserPreferences>("userPreferences").Token == token);
 
             Connectivity.SetNetworkAccess(NetworkAccess.None);
             Assert.False(TempCacheClass.Instance.Connected);

@@ -144,7 +144,7 @@ namespace Calendar.Tests
             Cache("CalendarData", new List<CalendarModel> { Day(DateTime.Today, "00:00"), Day(DateTime.Today.AddDays(1), "04:30") });
 
             var day = (CalendarViewModel)FreshPageModelResolver.ResolvePageModel<CalendarViewModel>().BindingContext;
-            Wait(() => day.FaljeName != null);
+            Wait(() => day.TillFaljeTime != null);
 
             Assert.Equal("Imsaku", day.FaljeName);
             Assert.Equal("04:30", day.FaljeTime);
